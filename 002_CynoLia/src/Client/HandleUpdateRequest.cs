@@ -1,0 +1,5 @@
+namespace CynoLia.Client {
+    public class HandleUpdateRequest {
+        public string Handle { get; set; }
+    }
+}

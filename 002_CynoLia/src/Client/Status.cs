@@ -1,0 +1,11 @@
+namespace CynoLia.Client {
+    public enum Status {
+        ErrorQueued,
+        None,
+        Queued,
+        Sending,
+        Sent,
+        Skipped,
+        Unknown
+    }
+}

@@ -1,0 +1,5 @@
+namespace CynoLia.Client {
+    public class ValidateOtpRequest {
+        public string PublicKey { get; set; }
+    }
+}

@@ -1,0 +1,36 @@
+using CynoLia.Views;
+using System.Collections.Generic;
+using Xamarin.Forms;
+
+namespace CynoLia
+{
+    public class ProvisionOnlyMenuListData : List<MenuItem>
+    {
+        public ProvisionOnlyMenuListData()
+        {
+            Add(new MenuItem()
+            {
+                Title = "Provision",
+                IconSource = "provisioning",
+                TargetType = typeof(ProvisioningPage),
+                Enabled = true
+            });
+
+            Add(new MenuItem()
+            {
+                Title = "License Agreement",
+                IconSource = "eula",
+                TargetType = typeof(LicenseAgreementPage),
+                Enabled = true
+            });
+
+            Add(new MenuItem()
+            {
+                Title = "About",
+                IconSource = "about",
+                TargetType = typeof(AboutPage),
+                Enabled = true
+            });
+        }
+    }
+}

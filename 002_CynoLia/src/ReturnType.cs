@@ -1,0 +1,7 @@
+public enum ReturnType {
+    Go,
+    Next,
+    Done,
+    Send,
+    Search
+}

@@ -1,0 +1,5 @@
+namespace CynoLia.Services {
+    public interface IKeyboardService {
+        void HideKeyboard();
+    }
+}

@@ -1,0 +1,9 @@
+using SettingsLib;
+
+namespace CynoLia.Services
+{
+    public interface INotificationRegisterService
+    {
+        void Register (ISettings settings);
+    }
+}

@@ -1,0 +1,5 @@
+namespace CynoLia.Services {
+    public interface ITelephonyService {
+        string IsoCountryCode { get; }
+    }
+}
