@@ -1,4 +1,3 @@
-using MessageReader;
 using SettingsLib;
 
 namespace CynoLia

@@ -111,9 +111,9 @@ namespace CynoLia  {
                 }  
                 case HttpStatusCode.BadRequest: {
                     if (CheckForBlacklisting(json))
-                        return MessageClientStatusCode.DEVICE_REGISTRATION_BLACKLISTED;
+                        return MessageClientStatusCode.BLACKLISTED;
                     else
-                        return MessageClientStatusCode.DEVICE_NOT_REGISTERED_INVALID_CREDENTIALS;
+                        return MessageClientStatusCode.DEVICE_REGISTRATION_FAILED;
                 }  
                 default:  
                     throw new Exception($"STATUSCODE: {response.StatusCode} REASON: {response.ReasonPhrase}");  
@@ -261,7 +261,7 @@ namespace CynoLia  {
         /// </value>  
         public bool IsProductionEnvironment {  
             get {  
-                return BaseUrl == "https://webservice.backend.example/api/";  
+                return BaseUrl == _PRODUCTION_URL;  
             }  
         }  
 

@@ -7,7 +7,7 @@ namespace MessageClient
         protected const int _KEY_SIZE = 32;
         protected const string RETRY = "Failed to download message, please retry";
         protected const string FAILED_TO_DECRYPT = "Failed to decrypt!";
-        public string BaseUrl => _PRODUCTION_URL;
+        public string BaseUrl => System.Environment.GetEnvironmentVariable("CYNOLIA_SERVICE_URL") ?? _PRODUCTION_URL;
         protected string LatestMessageUrl => BaseUrl + "messages/latest/{0}";
         protected string TokenUrl => BaseUrl + "token";
         protected string ServerTimeUrl => BaseUrl + "provisionings/servertime";
