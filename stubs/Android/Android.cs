@@ -150,16 +150,9 @@ namespace Android.App
 
     public class NotificationChannel
     {
-        public NotificationChannel(string id, string name, NotificationImportance importance)
-        {
-            Id = id;
-            Name = name;
-            Importance = importance;
-        }
+        public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; }
 
         public string Id { get; }
-        public string Name { get; }
-        public NotificationImportance Importance { get; }
         public string Description { get; set; }
     }
 

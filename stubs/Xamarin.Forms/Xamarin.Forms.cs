@@ -221,35 +221,23 @@ namespace Xamarin.Forms
         }
     }
 
-    /// <summary>A list that tells its owner of each item added or removed.</summary>
+    /// <summary>A list that tells its owner of each item added.</summary>
     class OwnedCollection<T> : Collection<T>
     {
         readonly Action<T> _added;
-        readonly Action<T> _removed;
 
-        public OwnedCollection(Action<T> added, Action<T> removed = null)
-        {
-            _added = added;
-            _removed = removed;
-        }
+        public OwnedCollection(Action<T> added) { _added = added; }
 
         protected override void InsertItem(int index, T item)
         {
             base.InsertItem(index, item);
             _added(item);
         }
-
-        protected override void RemoveItem(int index)
-        {
-            _removed?.Invoke(this[index]);
-            base.RemoveItem(index);
-        }
     }
 
     public class Behavior : BindableObject
     {
         internal void AttachTo(BindableObject bindable) => OnAttachedTo(bindable);
-        internal void DetachFrom(BindableObject bindable) => OnDetachingFrom(bindable);
         protected virtual void OnAttachedTo(BindableObject bindable) { }
         protected virtual void OnDetachingFrom(BindableObject bindable) { }
     }
@@ -257,7 +245,6 @@ namespace Xamarin.Forms
     public class Behavior<T> : Behavior where T : BindableObject
     {
         protected override void OnAttachedTo(BindableObject bindable) => OnAttachedTo((T)bindable);
-        protected override void OnDetachingFrom(BindableObject bindable) => OnDetachingFrom((T)bindable);
         protected virtual void OnAttachedTo(T bindable) { }
         protected virtual void OnDetachingFrom(T bindable) { }
     }
@@ -284,13 +271,8 @@ namespace Xamarin.Forms
 
     public class TextChangedEventArgs : EventArgs
     {
-        public TextChangedEventArgs(string oldTextValue, string newTextValue)
-        {
-            OldTextValue = oldTextValue;
-            NewTextValue = newTextValue;
-        }
+        public TextChangedEventArgs(string newTextValue) { NewTextValue = newTextValue; }
 
-        public string OldTextValue { get; }
         public string NewTextValue { get; }
     }
 
@@ -307,17 +289,16 @@ namespace Xamarin.Forms
 
         public VisualElement()
         {
-            Behaviors = new OwnedCollection<Behavior>(b => b.AttachTo(this), b => b.DetachFrom(this));
+            Behaviors = new OwnedCollection<Behavior>(b => b.AttachTo(this));
         }
 
         public bool IsVisible { get { return (bool)GetValue(IsVisibleProperty); } set { SetValue(IsVisibleProperty, value); } }
         public bool IsEnabled { get; set; } = true;
-        public bool IsFocused { get; private set; }
         public double HeightRequest { get; set; } = -1;
         public Color BackgroundColor { get; set; } = Color.Default;
         public IList<Behavior> Behaviors { get; }
 
-        public bool Focus() => IsFocused = IsVisible && IsEnabled;
+        public bool Focus() => IsVisible && IsEnabled;
     }
 
     public class View : VisualElement
@@ -349,7 +330,7 @@ namespace Xamarin.Forms
     public class Entry : View
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(Entry), null, BindingMode.TwoWay,
-            (entry, oldValue, newValue) => ((Entry)entry).TextChanged?.Invoke(entry, new TextChangedEventArgs((string)oldValue, (string)newValue)));
+            (entry, oldValue, newValue) => ((Entry)entry).TextChanged?.Invoke(entry, new TextChangedEventArgs((string)newValue)));
 
         public event EventHandler<TextChangedEventArgs> TextChanged;
 
@@ -427,33 +408,18 @@ namespace Xamarin.Forms
 
     public class ImageCell : BindableObject
     {
-        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(ImageCell));
-        public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(ImageCell), Color.Default);
-        public static readonly BindableProperty ImageSourceProperty = BindableProperty.Create(nameof(ImageSource), typeof(string), typeof(ImageCell));
-        public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(ImageCell), true);
-
-        public string Text => (string)GetValue(TextProperty);
-        public Color TextColor => (Color)GetValue(TextColorProperty);
-        public string ImageSource => (string)GetValue(ImageSourceProperty);
-        public bool IsEnabled => (bool)GetValue(IsEnabledProperty);
+        public static readonly BindableProperty TextProperty = BindableProperty.Create("Text", typeof(string), typeof(ImageCell));
+        public static readonly BindableProperty TextColorProperty = BindableProperty.Create("TextColor", typeof(Color), typeof(ImageCell), Color.Default);
+        public static readonly BindableProperty ImageSourceProperty = BindableProperty.Create("ImageSource", typeof(string), typeof(ImageCell));
+        public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create("IsEnabled", typeof(bool), typeof(ImageCell), true);
     }
 
+    /// <summary>Cells are not drawn here: the template is kept and not used.</summary>
     public class DataTemplate
     {
-        readonly Type _type;
-        readonly List<Tuple<BindableProperty, string>> _bindings = new List<Tuple<BindableProperty, string>>();
+        public DataTemplate(Type type) { }
 
-        public DataTemplate(Type type) { _type = type; }
-
-        public void SetBinding(BindableProperty property, string path) => _bindings.Add(Tuple.Create(property, path));
-
-        public object CreateContent()
-        {
-            var content = (BindableObject)Activator.CreateInstance(_type);
-            foreach (var binding in _bindings)
-                content.SetBinding(binding.Item1, binding.Item2);
-            return content;
-        }
+        public void SetBinding(BindableProperty property, string path) { }
     }
 
     public class Page : VisualElement
@@ -576,7 +542,7 @@ namespace Xamarin.Forms
     {
         public const string Android = "Android";
 
-        public static TargetIdiom Idiom { get; set; } = TargetIdiom.Phone;
+        public static TargetIdiom Idiom { get; } = TargetIdiom.Phone;
         public static string RuntimePlatform { get; set; }
 
         /// <summary>There is no UI thread here: the action runs at once.</summary>
