@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.App;
@@ -129,6 +130,17 @@ namespace CynoLiaTests
             var texts = Views(new AboutPage().Content).OfType<Label>().Select(x => x.Text).ToList();
 
             Assert.Equal(new[] { "Version: 1.0", "Build: 1", $"Device id: {Settings.Instance.DeviceId}", $"Service: {Service.App.Urls.First()}/api/ (test)" }, texts);
+
+            var serviceUrl = Environment.GetEnvironmentVariable("CYNOLIA_SERVICE_URL");
+            Environment.SetEnvironmentVariable("CYNOLIA_SERVICE_URL", null);
+            try
+            {
+                Assert.Equal("Service: https://webservice.messageservice.example/api/", Views(new AboutPage().Content).OfType<Label>().Last().Text);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("CYNOLIA_SERVICE_URL", serviceUrl);
+            }
         }
     }
 }
