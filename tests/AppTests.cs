@@ -60,6 +60,8 @@ namespace CynoLiaTests
             number.Text = "612345678";
             Assert.True(viewModel.IsPhoneNumberValid);
             Assert.Equal(Color.Default, number.TextColor);
+            number.Text = null;
+            Assert.False(viewModel.IsPhoneNumberValid);
             number.Text = "61234x";
             Assert.False(viewModel.IsPhoneNumberValid);
             Assert.Equal(Color.Red, number.TextColor);

@@ -49,6 +49,21 @@ namespace CynoLiaTests
         }
 
         [Fact]
+        public async Task RefusedTokenRenewalLeavesThePhoneUnprovisionedWithItsTokens()
+        {
+            var viewModel = await RequestPasscode("612345678");
+            await Until(() => viewModel.StatusMessage == "Sent");
+            Settings.Instance.RefreshToken = "stale";
+            var accessToken = Settings.Instance.AccessToken;
+            viewModel.Passcode = Service.FindDevice(Settings.Instance.DeviceId).Passcode;
+            viewModel.ValidateOtpCommand.Execute(null);
+
+            await Until(() => !viewModel.IsOtpRequested && !viewModel.IsWorking);
+            Assert.False(Settings.Instance.IsProvisioned);
+            Assert.Equal(accessToken, Settings.Instance.AccessToken);
+        }
+
+        [Fact]
         public async Task BlacklistedNumberLeavesOnlyLicenseAndAbout()
         {
             var viewModel = await RequestPasscode(BlacklistedNumber);

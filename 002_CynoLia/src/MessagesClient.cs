@@ -126,7 +126,7 @@ namespace CynoLia  {
         /// <param name="phoneNumber">The phone number.</param>
         /// <param name="passcode">The OTP.</param>  
         /// <param name="publicKey">Base64 encoded public key from the provisioned software certificate.</param>  
-        /// <returns>True on valid OTP.  False on an invalid OTP.</returns>  
+        /// <returns>True on valid OTP and renewed tokens.  False on an invalid OTP or refused token renewal.</returns>  
         /// <exception cref="Exception">Thrown on unexpected response status codes.</exception>  
         public async Task<bool> ValidateOtpAsync(string phoneNumber, string passcode, string publicKey) {  
             Otp = passcode;  
@@ -142,7 +142,7 @@ namespace CynoLia  {
                 case HttpStatusCode.OK: {  
                     bool valid = await RetrieveJsonObjectAsync<bool>(response);
                     if (valid) {
-                        await RefreshToken(phoneNumber);
+                        valid = await RefreshToken(phoneNumber);
                     }
                     return valid;
                 }
@@ -313,6 +313,9 @@ namespace CynoLia  {
             var header = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(byteArray));
 
             HttpResponseMessage response = await _client.PostAsync(TokenEndpointUri, formContent, header);
+            if (response.StatusCode != HttpStatusCode.OK) {
+                return false;
+            }
             var json = await response.Content.ReadAsStringAsync();
             return SaveTokensAsync(json, clearRefreshToken: true);
         }

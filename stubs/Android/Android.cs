@@ -51,6 +51,14 @@ namespace Android.Telephony
     }
 }
 
+namespace Android.Views
+{
+    public class View
+    {
+        public object WindowToken { get; }
+    }
+}
+
 namespace Android.Views.InputMethods
 {
     public class InputMethodManager
@@ -134,6 +142,9 @@ namespace Android.App
     {
         public PackageManager PackageManager { get; } = new PackageManager();
         public string PackageName => (string)ReadAppFile("Properties/AndroidManifest.xml").Root.Attribute("package");
+
+        /// <summary>Nothing is drawn here, so no view has focus.</summary>
+        public Views.View CurrentFocus => null;
 
         /// <summary>What Android does to start an activity: creates it and calls OnCreate.</summary>
         public static TActivity Launch<TActivity>() where TActivity : Activity, new()

@@ -1,3 +1,4 @@
+using Android.App;
 using Android.Content;
 using Android.Views.InputMethods;
 using CynoLia.Services;
@@ -11,7 +12,7 @@ namespace CynoLia.Droid.Services
         public void HideKeyboard()
         {
             var inputMethodManager = (InputMethodManager)Forms.Context.GetSystemService(Context.InputMethodService);
-            inputMethodManager.HideSoftInputFromWindow(null, 0);
+            inputMethodManager.HideSoftInputFromWindow(((Activity)Forms.Context).CurrentFocus?.WindowToken, 0);
         }
     }
 }

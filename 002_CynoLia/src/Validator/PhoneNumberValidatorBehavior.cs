@@ -23,7 +23,7 @@ namespace CynoLia.Validator
 
 		public void HandleTextChanged(object sender, TextChangedEventArgs e)
 		{
-			IsValid = Regex.IsMatch(e.NewTextValue, _phoneRegex, RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(250));
+			IsValid = Regex.IsMatch(e.NewTextValue ?? string.Empty, _phoneRegex, RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(250));
 			((Entry)sender).TextColor = IsValid ? Color.Default : Color.Red;
 		}
 

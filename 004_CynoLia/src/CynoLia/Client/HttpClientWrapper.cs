@@ -18,43 +18,45 @@ namespace CynoLia.Client
         public async Task<HttpResponseMessage> GetAsync(Uri uri) => await _client.GetAsync(uri);
         public async Task<HttpResponseMessage> GetAsync(Uri uri, string accessToken)
         {
-            SetBearerAuthorizationHeader(accessToken);
-            return await _client.GetAsync(uri);
+            var request = new HttpRequestMessage(HttpMethod.Get, uri);
+            SetBearerAuthorizationHeader(request, accessToken);
+            return await _client.SendAsync(request);
         }
         public async Task<HttpResponseMessage> PutAsync<T>(Uri uri, T payload, string accessToken)
         {
-            SetBearerAuthorizationHeader(accessToken);
-            return await PutAsJsonAsync(_client, uri, payload);
+            var request = new HttpRequestMessage(HttpMethod.Put, uri);
+            SetBearerAuthorizationHeader(request, accessToken);
+            return await PutAsJsonAsync(_client, request, payload);
         }
         public async Task<HttpResponseMessage> PostAsync(Uri uri, HttpContent content, AuthenticationHeaderValue authenticationHeaderValue)
         {
-            SetBasicAuthorizationHeader(authenticationHeaderValue);
-            return await _client.PostAsync(uri, content);
+            var request = new HttpRequestMessage(HttpMethod.Post, uri) { Content = content };
+            SetBasicAuthorizationHeader(request, authenticationHeaderValue);
+            return await _client.SendAsync(request);
         }
         public async Task<HttpResponseMessage> PostAsync<T>(Uri uri, T payload, string accessToken)
         {
-            SetBearerAuthorizationHeader(accessToken);
-            return await PostAsJsonAsync(_client, uri, payload);
+            var request = new HttpRequestMessage(HttpMethod.Post, uri);
+            SetBearerAuthorizationHeader(request, accessToken);
+            return await PostAsJsonAsync(_client, request, payload);
         }
-        private void SetBearerAuthorizationHeader(string parameter)
+        private void SetBearerAuthorizationHeader(HttpRequestMessage request, string parameter)
         {
-            _client.DefaultRequestHeaders.Clear();
-            _client.DefaultRequestHeaders.Add("Authorization", $"Bearer {parameter}");
+            request.Headers.Add("Authorization", $"Bearer {parameter}");
         }
-        private void SetBasicAuthorizationHeader(AuthenticationHeaderValue value)
+        private void SetBasicAuthorizationHeader(HttpRequestMessage request, AuthenticationHeaderValue value)
         {
-            _client.DefaultRequestHeaders.Clear();
-            _client.DefaultRequestHeaders.Authorization = value;
+            request.Headers.Authorization = value;
         }
-        private Task<HttpResponseMessage> PutAsJsonAsync<T>(HttpClient client, Uri uri, T obj)
+        private Task<HttpResponseMessage> PutAsJsonAsync<T>(HttpClient client, HttpRequestMessage request, T obj)
         {
-            var content = CreateHttpContentFromObject(obj);
-            return client.PutAsync(uri, content);
+            request.Content = CreateHttpContentFromObject(obj);
+            return client.SendAsync(request);
         }
-        private Task<HttpResponseMessage> PostAsJsonAsync<T>(HttpClient client, Uri uri, T obj)
+        private Task<HttpResponseMessage> PostAsJsonAsync<T>(HttpClient client, HttpRequestMessage request, T obj)
         {
-            var content = CreateHttpContentFromObject(obj);
-            return client.PostAsync(uri, content);
+            request.Content = CreateHttpContentFromObject(obj);
+            return client.SendAsync(request);
         }
         private static HttpContent CreateHttpContentFromObject(object obj)
         {
