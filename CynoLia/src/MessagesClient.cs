@@ -86,9 +86,9 @@ namespace CynoLia  {
         /// </summary>  
         /// <param name="phoneNumber">The MSISDN that is to be used when registering.</param>  
         /// <returns>  
-        /// <see cref="MessageClientStatusCode.DEVICE_NOT_REGISTERED_INVALID_CREDENTIALS" /> for invalid credentials (i.e. The entered MSISDN has not been verified).  
+        /// <see cref="MessageClientStatusCode.DEVICE_REGISTRATION_FAILED" /> for invalid credentials (i.e. The entered MSISDN has not been verified).  
         /// <see cref="MessageClientStatusCode.DEVICE_REGISTRATION_SUCCESS" /> when registration succeeds.
-        /// <see cref="MessageClientStatusCode.DEVICE_REGISTRATION_BLACKLISTED"/> when device is blacklisted.
+        /// <see cref="MessageClientStatusCode.BLACKLISTED"/> when device is blacklisted.
         /// </returns>
         /// <exception cref="Exception">Thrown on unexpected response status codes.</exception>  
         public async Task<MessageClientStatusCode> RegisterDeviceAsync(string phoneNumber) {  
@@ -106,7 +106,7 @@ namespace CynoLia  {
             var json = await response.Content.ReadAsStringAsync();  
             switch (response.StatusCode) {  
                 case HttpStatusCode.OK: {
-                    SaveTokensAsync(json);
+                    SaveTokens(json);
                     return MessageClientStatusCode.DEVICE_REGISTRATION_SUCCESS;  
                 }  
                 case HttpStatusCode.BadRequest: {
@@ -290,9 +290,9 @@ namespace CynoLia  {
 
         #region Private Methods
 
-        private bool CheckForBlacklisting(string jsonRespnse)
+        private bool CheckForBlacklisting(string jsonResponse)
         {
-            var json = JObject.Parse(jsonRespnse);
+            var json = JObject.Parse(jsonResponse);
 
             string error = (string)json["error"];
 
@@ -300,8 +300,8 @@ namespace CynoLia  {
         }
 
 
-        private async Task<bool> RefreshToken(string phonenumber) {
-            var clientSecret = await GetClientSecretAsync(phonenumber);
+        private async Task<bool> RefreshToken(string phoneNumber) {
+            var clientSecret = await GetClientSecretAsync(phoneNumber);
             var formContent = new FormUrlEncodedContent(new[] {
                 new KeyValuePair<string, string>("grant_type", "refresh_token"),
                 new KeyValuePair<string, string>("client_id", "App"),
@@ -317,7 +317,7 @@ namespace CynoLia  {
                 return false;
             }
             var json = await response.Content.ReadAsStringAsync();
-            return SaveTokensAsync(json, clearRefreshToken: true);
+            return SaveTokens(json, clearRefreshToken: true);
         }
 
 
@@ -345,7 +345,7 @@ namespace CynoLia  {
             return _crypto.AesEncrypt(verificationStaticString, staticKey, ivKey);
         }
 
-        private bool SaveTokensAsync(string json, bool clearRefreshToken = false) {
+        private bool SaveTokens(string json, bool clearRefreshToken = false) {
             var oauthJson = JObject.Parse(json);
             var accessToken = (string)oauthJson["access_token"];
             var refreshToken = clearRefreshToken ? String.Empty : (string)oauthJson["refresh_token"];

@@ -39,25 +39,25 @@ namespace EncryptionLib
 		{
 			byte[] src = WinRTCrypto.CryptographicBuffer.DecodeFromBase64String(text);
 
-			ICryptographicKey symetricKey =
+			ICryptographicKey symmetricKey =
 				WinRTCrypto.SymmetricKeyAlgorithmProvider.OpenAlgorithm(
 					SymmetricAlgorithm.AesCbcPkcs7).CreateSymmetricKey(key);
 
-			byte[] inBytes = WinRTCrypto.CryptographicEngine.Decrypt(symetricKey, src, iv);
+			byte[] decrypted = WinRTCrypto.CryptographicEngine.Decrypt(symmetricKey, src, iv);
 
 
-			return Encoding.UTF8.GetString(inBytes, 0, inBytes.Length);
+			return Encoding.UTF8.GetString(decrypted, 0, decrypted.Length);
 		}
 
 		public string AesEncrypt(string toEncrypt, byte[] key, byte[] iv)
 		{
 			var inBytes = WinRTCrypto.CryptographicBuffer.ConvertStringToBinary(toEncrypt, Encoding.UTF8);
 
-			ICryptographicKey symetricKey =
+			ICryptographicKey symmetricKey =
 				WinRTCrypto.SymmetricKeyAlgorithmProvider.OpenAlgorithm(
 					SymmetricAlgorithm.AesCbcPkcs7).CreateSymmetricKey(key);
 
-			var encrypted = WinRTCrypto.CryptographicEngine.Encrypt(symetricKey, inBytes, iv);
+			var encrypted = WinRTCrypto.CryptographicEngine.Encrypt(symmetricKey, inBytes, iv);
 
 			return WinRTCrypto.CryptographicBuffer.EncodeToBase64String(encrypted);
 		}

@@ -13,7 +13,7 @@ namespace CynoLia.ViewModels
 {
 	public class ProvisioningPageViewModel : ViewModel, IDisposable
 	{
-		const int REFRESH_MESSAGE_STATUS_FREQUENCE_IN_MS = 300;
+		const int REFRESH_MESSAGE_STATUS_INTERVAL_IN_MS = 300;
         const int REFRESH_MESSAGE_STATUS_RETRY_PERIOD_IN_MS = 1000;
 
 		string _statusMessage = string.Empty;
@@ -29,7 +29,7 @@ namespace CynoLia.ViewModels
 		string _phoneNumberPrefix;
 		string _phoneNumberCountryName;
 		bool _isWorking;
-        bool _showUnprovisioningButton;
+        bool _showUnprovisionButton;
 		readonly ISettings _settings;
         readonly IMessagesClient _messagesClient;
         DateTime _statusRemainingTimeStart;
@@ -301,12 +301,12 @@ namespace CynoLia.ViewModels
         {
             get
             {
-                return _showUnprovisioningButton;
+                return _showUnprovisionButton;
             }
 
             set
             {
-                _showUnprovisioningButton = value;
+                _showUnprovisionButton = value;
                 NotifyPropertyChanged();
             }
         }
@@ -649,7 +649,7 @@ namespace CynoLia.ViewModels
                         keepPolling = true;
                         StatusMessage = string.Empty;
                         RemainingTimeMessage = string.Empty;
-                        await Task.Delay(REFRESH_MESSAGE_STATUS_FREQUENCE_IN_MS);
+                        await Task.Delay(REFRESH_MESSAGE_STATUS_INTERVAL_IN_MS);
                         continue;
                     }
 
@@ -673,7 +673,7 @@ namespace CynoLia.ViewModels
 					case Client.Status.Sending:
 						keepPolling = true;
                         UpdateStatus(statusFeedback.Status);
-                        await Task.Delay(REFRESH_MESSAGE_STATUS_FREQUENCE_IN_MS);
+                        await Task.Delay(REFRESH_MESSAGE_STATUS_INTERVAL_IN_MS);
 						break;
 					case Client.Status.Sent:
 						keepPolling = false;
@@ -684,7 +684,7 @@ namespace CynoLia.ViewModels
                             IsStatusTimerStarted = true;
                             _statusRemainingTimeStart = DateTime.UtcNow;
                             _statusRemainingTime = TimeSpan.FromSeconds(statusFeedback.RemainingTime);
-                            Device.StartTimer(TimeSpan.FromMilliseconds(REFRESH_MESSAGE_STATUS_FREQUENCE_IN_MS), UpdateRemainingTime);
+                            Device.StartTimer(TimeSpan.FromMilliseconds(REFRESH_MESSAGE_STATUS_INTERVAL_IN_MS), UpdateRemainingTime);
                         }
                         else
                         {

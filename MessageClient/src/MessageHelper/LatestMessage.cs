@@ -37,8 +37,8 @@ namespace MessageHelper
             string plainText;
             try
             {
-                var privateKey = _crypto.RsaDecrypt(key, _settings.PublicAndPrivateKeys);
-                var keyAndIv = Convert.FromBase64String(privateKey);
+                var encodedKeyAndIv = _crypto.RsaDecrypt(key, _settings.PublicAndPrivateKeys);
+                var keyAndIv = Convert.FromBase64String(encodedKeyAndIv);
                 var aesKey = keyAndIv.Take(_KEY_SIZE).ToArray();
                 var aesIv = keyAndIv.Skip(_KEY_SIZE).ToArray();
                 plainText = _crypto.AesDecrypt(payload, aesKey, aesIv);
