@@ -97,7 +97,7 @@ namespace CynoLia  {
                 new KeyValuePair<string, string>("grant_type", "password")
             });
 
-            var byteArray = Encoding.UTF8.GetBytes("App:"+clientSecret);
+            var byteArray = Encoding.UTF8.GetBytes(_CLIENT_ID + ":" + clientSecret);
             var header = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(byteArray));
             Logging.Debug("Registering device with web service...");
 
@@ -282,7 +282,7 @@ namespace CynoLia  {
         /// </summary>
         public string FailedToDecryptMessage {
             get {
-                return "Failed to decrypt!";
+                return FAILED_TO_DECRYPT;
             }
         }
 
@@ -304,12 +304,12 @@ namespace CynoLia  {
             var clientSecret = await GetClientSecretAsync(phoneNumber);
             var formContent = new FormUrlEncodedContent(new[] {
                 new KeyValuePair<string, string>("grant_type", "refresh_token"),
-                new KeyValuePair<string, string>("client_id", "App"),
+                new KeyValuePair<string, string>("client_id", _CLIENT_ID),
                 new KeyValuePair<string, string>("client_secret", clientSecret),
                 new KeyValuePair<string, string>("refresh_token", _settings.RefreshToken)
             });
 
-            var byteArray = Encoding.UTF8.GetBytes("App:" + clientSecret);
+            var byteArray = Encoding.UTF8.GetBytes(_CLIENT_ID + ":" + clientSecret);
             var header = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(byteArray));
 
             HttpResponseMessage response = await _client.PostAsync(TokenEndpointUri, formContent, header);

@@ -33,7 +33,7 @@ namespace EncryptionLib
 
 			var result = WinRTCrypto.CryptographicEngine.Decrypt(savedKeyPair, inBytes);
 
-			return System.Text.Encoding.UTF8.GetString(result, 0, result.Length);
+			return Encoding.UTF8.GetString(result, 0, result.Length);
 		}
 		public string AesDecrypt(string text, byte[] key, byte[] iv)
 		{

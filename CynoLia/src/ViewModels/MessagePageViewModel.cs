@@ -1,3 +1,10 @@
+using System;
+using System.Windows.Input;
+using CynoLia.Services;
+using EncryptionLib;
+using SettingsLib;
+using Xamarin.Forms;
+
 namespace CynoLia.ViewModels
 {
     public class MessagePageViewModel : ViewModel
@@ -5,24 +12,24 @@ namespace CynoLia.ViewModels
         private bool _isWorking;
 
         private readonly IMessagesClient _client;
-        private readonly SettingsLib.ISettings _settings;
-        private readonly Xamarin.Forms.Command _reloadCommand;
+        private readonly ISettings _settings;
+        private readonly Command _reloadCommand;
         private bool _showMessageStatus;
         private string _messageLabel;
-        private EncryptionLib.ICrypto _crypto;
+        private ICrypto _crypto;
 
-        public event System.Action ProvisionRequired;
+        public event Action ProvisionRequired;
 
-        public MessagePageViewModel(IMessagesClient client, SettingsLib.ISettings settings)
+        public MessagePageViewModel(IMessagesClient client, ISettings settings)
         {
             if (client == null)
-                throw new System.ArgumentNullException("client");
+                throw new ArgumentNullException("client");
             if (settings == null)
-                throw new System.ArgumentNullException("settings");
+                throw new ArgumentNullException("settings");
 
             _client = client;
             _settings = settings;
-            _reloadCommand = new Xamarin.Forms.Command(async () => {
+            _reloadCommand = new Command(async () => {
                 IsWorking = true;
                 await _client.DownloadLatestMessageAsync();
                 IsWorking = false;
@@ -30,7 +37,7 @@ namespace CynoLia.ViewModels
             ShowMessageStatus = true;
         }
 
-        public System.Windows.Input.ICommand ReloadCommand
+        public ICommand ReloadCommand
         {
             get { return _reloadCommand; }
         }
@@ -39,7 +46,7 @@ namespace CynoLia.ViewModels
         {
             get
             {
-                return Xamarin.Forms.DependencyService.Get<Services.IScreenService>().Height * 0.1;
+                return DependencyService.Get<IScreenService>().Height * 0.1;
             }
         }
 
@@ -48,9 +55,9 @@ namespace CynoLia.ViewModels
             get { return _settings.IsProvisioned; }
         }
 
-        public EncryptionLib.ICrypto Crypto
+        public ICrypto Crypto
         {
-            private get { return _crypto ?? (_crypto = new EncryptionLib.Crypto()); }
+            private get { return _crypto ?? (_crypto = new Crypto()); }
             set { _crypto = value; }
         }
 
@@ -76,18 +83,18 @@ namespace CynoLia.ViewModels
                 if (!string.IsNullOrWhiteSpace(message) && !message.Contains(_client.FailedToDecryptMessage))
                 {
                     ShowMessageStatus = true;
-                    MessageLabel = "Message";
+                    MessageLabel = Constants.MESSAGE_TITLE_MESSAGES;
                 }
                 else
                 {
-                    MessageLabel = "Error";
+                    MessageLabel = Constants.MESSAGE_TITLE_ERROR;
                     ShowMessageStatus = false;
                 }
 
                 if (string.IsNullOrWhiteSpace(message))
                 {
-                    MessageLabel = "Status";
-                    return "No message available yet.";
+                    MessageLabel = Constants.MESSAGE_TITLE_STATUS;
+                    return Constants._NO_MESSAGE;
                 }
                 return message;
             }
@@ -119,6 +126,6 @@ namespace CynoLia.ViewModels
             }
         }
 
-        public SettingsLib.ISettings Settings { get { return _settings; } }
+        public ISettings Settings { get { return _settings; } }
     }
 }
