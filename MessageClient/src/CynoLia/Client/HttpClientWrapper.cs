@@ -40,9 +40,9 @@ namespace CynoLia.Client
             SetBearerAuthorizationHeader(request, accessToken);
             return await PostAsJsonAsync(_client, request, payload);
         }
-        private void SetBearerAuthorizationHeader(HttpRequestMessage request, string parameter)
+        private void SetBearerAuthorizationHeader(HttpRequestMessage request, string accessToken)
         {
-            request.Headers.Add("Authorization", $"Bearer {parameter}");
+            request.Headers.Add("Authorization", $"Bearer {accessToken}");
         }
         private void SetBasicAuthorizationHeader(HttpRequestMessage request, AuthenticationHeaderValue value)
         {
